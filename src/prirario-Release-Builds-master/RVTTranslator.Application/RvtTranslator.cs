@@ -160,7 +160,7 @@ namespace RVTTranslator.Application
 
                 targetObject = values[3];
             }
-            catch (RceBrokerException be)
+            catch (TargetInvocationException e) when (e.InnerException is RceBrokerException be)
             {
                 PushBrokerException(be);
             }

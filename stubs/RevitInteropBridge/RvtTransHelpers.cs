@@ -52,13 +52,13 @@ namespace RvtIOP
             {
                 if (!new ArraySegment<byte>(bytes, start, 8).SequenceEqual(PngSignature))
                     continue;
-                for (int chunk = start + 8; chunk + 12 <= bytes.Length;)
+                for (long chunk = start + 8; chunk + 12 <= bytes.Length;)
                 {
-                    int length = bytes[chunk] << 24 | bytes[chunk + 1] << 16 | bytes[chunk + 2] << 8 | bytes[chunk + 3];
-                    string chunkType = Encoding.ASCII.GetString(bytes, chunk + 4, 4);
+                    long length = (uint)(bytes[chunk] << 24 | bytes[chunk + 1] << 16 | bytes[chunk + 2] << 8 | bytes[chunk + 3]);
+                    string chunkType = Encoding.ASCII.GetString(bytes, (int)chunk + 4, 4);
                     chunk += 12 + length;
                     if (chunkType == "IEND" && chunk <= bytes.Length)
-                        return new ArraySegment<byte>(bytes, start, chunk - start).ToArray();
+                        return new ArraySegment<byte>(bytes, start, (int)chunk - start).ToArray();
                 }
             }
             return null;

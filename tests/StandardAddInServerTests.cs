@@ -7,7 +7,7 @@ using RceBrokerUtils;
 using RVTTranslator.Application;
 using Xunit;
 
-public class StandardAddInServerTests
+public class StandardAddInServerTests : IDisposable
 {
     private static readonly byte[] CompoundFileSignature = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
     private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg==");
@@ -19,6 +19,12 @@ public class StandardAddInServerTests
     public StandardAddInServerTests()
     {
         addIn.Activate(new ApplicationAddInSite(host), true);
+    }
+
+    public void Dispose()
+    {
+        if (addIn.InventorApplication != null)
+            addIn.Deactivate();
     }
 
     private DataMedium Write(string name, params byte[][] parts)

@@ -113,13 +113,11 @@ namespace RVTTranslator.Application
 
         public bool get_HasOpenOptions(DataMedium sourceData, TranslationContext context, NameValueMap defaultOptions)        // This add-in doesn't have an open options.
         {
-            var md5 = sourceData.FileName;
             return false;
         }
 
         public void ShowOpenOptions(DataMedium sourceData, TranslationContext context, NameValueMap chosenOptions)
         {
-            var md5 = sourceData.FileName;
             // This would be called if the user wants to see the application's UI for the open options, but
             // because this add-in doesn't have any options, there isn't anything to do here.
         }
@@ -180,8 +178,7 @@ namespace RVTTranslator.Application
 
         public object GetThumbnail(DataMedium sourceData)
         {
-            var md5 = sourceData.FileName;
-            return CallRvtTransHelpers("GetThumbnail", new object[] { md5 });
+            return CallRvtTransHelpers("GetThumbnail", new object[] { sourceData.FileName });
         }
 
         public bool get_HasSaveCopyAsOptions(object sourceObject, TranslationContext context, NameValueMap defaultOptions)
